@@ -1,0 +1,9 @@
+namespace Common.Data
+{
+    public enum LogErrorTypes
+    {
+        Error,
+        Warning,
+        Information
+    }
+}
