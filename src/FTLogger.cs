@@ -32,8 +32,8 @@ namespace Logger
                     {
                         Directory.CreateDirectory(dirPath);
                     }
-                    var textWriterTraceListener = new TextWriterTraceListener(logFile);
-                    if (!Trace.Listeners.Contains(textWriterTraceListener))
+                    var textWriterTraceListener = new TextWriterTraceListener(logFile, logFile);
+                    if (Trace.Listeners[logFile] == null)
                     {
                         Trace.Listeners.Add(textWriterTraceListener);
                     }
@@ -46,8 +46,8 @@ namespace Logger
             }
             catch (Exception ex)
             {
-                // If setup throws, dateTimeFormat stays null, and DateTime.ToString then falls
-                // back to the current culture.
+                // If setup throws, the error and all later entries go to the event log instead.
+                this._useLogFile = false;
                 LogEvent(ex, LogErrorTypes.Error);
             }
         }
@@ -70,7 +70,7 @@ namespace Logger
 
             try
             {
-                Trace.WriteLine(string.Format("[{0}] Log type \"{1}\": {2}", DateTime.Now.ToString(this.dateTimeFormat), type.ToString(), errorText));
+                Trace.WriteLine(string.Format("[{0}] Log type \"{1}\": {2}", DateTime.Now.ToString(DateTimeFormatMonthDayPattern, this.dateTimeFormat), type.ToString(), errorText));
                 LogEvent(exception, LogErrorTypes.Error);
             }
             catch (Exception)
@@ -88,7 +88,7 @@ namespace Logger
 
             try
             {
-                Trace.WriteLine(string.Format("[{0}] Log type \"{1}\": {2}", DateTime.Now.ToString(this.dateTimeFormat), type.ToString(), message));
+                Trace.WriteLine(string.Format("[{0}] Log type \"{1}\": {2}", DateTime.Now.ToString(DateTimeFormatMonthDayPattern, this.dateTimeFormat), type.ToString(), message));
                 LogEvent(message, LogErrorTypes.Error);
             }
             catch (Exception)
@@ -121,10 +121,12 @@ namespace Logger
                 EventLog.CreateEventSource(ApplicationName, "Application");
             }
 
-            var eventLog = new EventLog { Source = ApplicationName };
-            // Any type other than Error or Warning is written as Information.
-            var eventType = type == LogErrorTypes.Error ? EventLogEntryType.Error : type == LogErrorTypes.Warning ? EventLogEntryType.Warning : EventLogEntryType.Information;
-            eventLog.WriteEntry(message, eventType);
+            using (var eventLog = new EventLog { Source = ApplicationName })
+            {
+                // Any type other than Error or Warning is written as Information.
+                var eventType = type == LogErrorTypes.Error ? EventLogEntryType.Error : type == LogErrorTypes.Warning ? EventLogEntryType.Warning : EventLogEntryType.Information;
+                eventLog.WriteEntry(message, eventType);
+            }
         }
 
         private string _f(string format, params object[] args)
@@ -172,13 +174,13 @@ namespace Logger
                 return initialLogPath;
             }
 
-            // Every occurrence of the extension text is replaced, so on 7 March "app.log" becomes
+            // Only the extension at the end is replaced, so on 7 March "app.log" becomes
             // "app_03_07.log". The date is fixed when the logger is built, so a long-running
             // logger keeps writing to that day's file.
             return
-                initialLogPath.Replace(extension,
+                initialLogPath.Remove(initialLogPath.Length - extension.Length) +
                     string.Format("_{0}_{1}{2}", DateTime.Now.Month.ToString("00"),
-                        DateTime.Now.Day.ToString("00"), extension));
+                        DateTime.Now.Day.ToString("00"), extension);
         }
     }
 }
