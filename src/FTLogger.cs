@@ -96,7 +96,7 @@ namespace Logger
             }
         }
 
-        public void LogEvent(Exception excepton, LogErrorTypes type)
+        public void LogEvent(Exception exception, LogErrorTypes type)
         {
             if (this._useLogFile)
             {
@@ -104,7 +104,7 @@ namespace Logger
             }
 
             // The full ToString output is used, so inner exceptions and stack traces are included.
-            LogEvent(excepton.ToString(), type);
+            LogEvent(exception.ToString(), type);
         }
 
         public void LogEvent(string message, LogErrorTypes type)
