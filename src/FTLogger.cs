@@ -32,17 +32,15 @@ namespace Logger
                     {
                         Directory.CreateDirectory(dirPath);
                     }
-                    var textWriterTraceListener = new TextWriterTraceListener(logFile, logFile);
                     if (Trace.Listeners[logFile] == null)
                     {
-                        Trace.Listeners.Add(textWriterTraceListener);
+                        Trace.Listeners.Add(new TextWriterTraceListener(logFile, logFile));
                     }
                     // Flushes after every write so entries reach the file even if the process ends
                     // abruptly.
                     Trace.AutoFlush = true;
                 }
-                var format = new DateTimeFormatInfo {MonthDayPattern = DateTimeFormatMonthDayPattern};
-                this.dateTimeFormat = format;
+                this.dateTimeFormat = new DateTimeFormatInfo {MonthDayPattern = DateTimeFormatMonthDayPattern};
             }
             catch (Exception ex)
             {
